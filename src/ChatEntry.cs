@@ -19,7 +19,7 @@ public class ChatEntry {
     /// Entries made here default to visible to all, while the parameterless path keeps modOnly
     /// true.
     /// </summary>
-    public ChatEntry(string message, User user, int room, bool modOnly = false) {
+    public ChatEntry(string message, User user, int room = 0, bool modOnly = false) {
         this.message = message;
         this.user = user;
         this.room = room;

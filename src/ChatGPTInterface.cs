@@ -10,7 +10,6 @@ using System.Linq;
 using OpenAI.GPT3;
 using OpenAI.GPT3.ObjectModels.SharedModels;
 using OpenAI.GPT3.Interfaces;
-using Mirror.RemoteCalls;
 
 
 // this is for GPT3.5 Turbo, which is what we need

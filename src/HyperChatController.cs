@@ -4,8 +4,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Mirror;
-using static Mirror.Examples.NetworkRoom.RoomPlayer;
-using UnityEngine.UIElements;
 
 //base chat client which displays all chat entries based on gameStateInterface
 //allow users to communicate with themselves and other users

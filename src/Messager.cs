@@ -1,5 +1,4 @@
 using Mirror;
-using OpenAI.GPT3.ObjectModels.ResponseModels.ImageResponseModel;
 using TMPro;
 using UnityEngine;
 

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
-public enum NetworkContext {Dev, Prod, Demo}
-
 //designed around networkManager
 public class NetworkSettings : MonoBehaviour
 {

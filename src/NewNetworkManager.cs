@@ -147,7 +147,19 @@ public class NewNetworkManager : NetworkManager
 
     private void RegisterHandlers()
     {
+        NetworkServer.RegisterHandler<Messager.UserLoginMessage>(OnUserLogin);
+        NetworkServer.RegisterHandler<Messager.ChatEntryMessage>(OnChatEntry);
         Debug.Log("Registered Message Handlers on Server");
+    }
+
+    private void OnUserLogin(NetworkConnection conn, Messager.UserLoginMessage message)
+    {
+        gameState.SetUser(conn.connectionId, message.user);
+    }
+
+    private void OnChatEntry(NetworkConnection conn, Messager.ChatEntryMessage message)
+    {
+        gameState.AddChatEntry(message.chatEntry);
     }
     public override void OnStartClient()
     {
