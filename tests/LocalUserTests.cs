@@ -85,11 +85,13 @@ public class LocalUserTests : SceneTest
             scene.Frames(40);
         });
         Assert.Contains("Is server; NOT RECONNECTING", log);
+        Assert.False(Object.FindObjectsOfType<Animator>().Single().GetBool("Connected"));
         Assert.False(Game.userLookup.ContainsKey(0));
 
         scene.manager.StartClient();
         scene.Frames(3);
         Assert.Contains("Reconnected Successsfully!", scene.Screen());
+        Assert.True(Object.FindObjectsOfType<Animator>().Single().GetBool("Connected"));
         Assert.Equal("ann", Game.userLookup[0].username);
     }
 }
