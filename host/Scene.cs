@@ -131,23 +131,21 @@ public class Scene
     /// </summary>
     public void Participant(string name, string text)
     {
+        if (text.Length == 0)
+        {
+            if (participants.Remove(name, out var leaving))
+            {
+                manager.DisconnectRemote(leaving);
+            }
+            return;
+        }
         if (!participants.TryGetValue(name, out var conn))
         {
-            if (text.Length == 0)
-            {
-                return;
-            }
             conn = participants[name] = manager.ConnectRemote();
             var user = new User();
             user.AssignUniqueID();
             user.username = name;
             conn.identity.GetComponent<Player>().CmdSetUser(user);
-        }
-        if (text.Length == 0)
-        {
-            participants.Remove(name);
-            manager.DisconnectRemote(conn);
-            return;
         }
         // Built as HyperChatController.SubmitChat builds a chat.
         User u = GameStateInterface.instance.userLookup[conn.connectionId];
