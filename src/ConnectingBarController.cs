@@ -5,7 +5,7 @@ using Mirror;
 public class Timer
 {
     float startTime;
-    float numSeconds;
+    public float numSeconds;
 
     public Timer(float _seconds)
     {
@@ -143,7 +143,7 @@ public class ConnectingBarController : MonoBehaviour
 
         // Ceil rounds the countdown up, e.g. 40% elapsed of 5 seconds gives ceil(3.0)=3, and 41%
         // gives ceil(2.95)=3.
-        float timeLeft = Mathf.Ceil((1 - timeToReconnect.GetPercentComplete()) * secondsBetweenConnectionAttempts);
+        float timeLeft = Mathf.Ceil((1 - timeToReconnect.GetPercentComplete()) * timeToReconnect.numSeconds);
         statusText.text = "You've been disconnected!\nTrying to reconnect in " + timeLeft + " seconds...";
     }
 }

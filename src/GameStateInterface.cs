@@ -276,7 +276,7 @@ public class GameStateInterface : NetworkBehaviour
         }
 
         List<int> availableRooms = new List<int>();
-        this.rooms.Clear();
+        this.rooms = new List<int>();
         this.rooms.Add(0);
 
         // Create new room objects
@@ -291,7 +291,7 @@ public class GameStateInterface : NetworkBehaviour
             // Create a new observer object for the room
             User roomObserver = new User($"Room Observer {r}", Color.yellow, UserType.System);
             roomObserver.room = r;
-            this.userLookup.Add(-1000 - r, roomObserver);
+            this.userLookup[-1000 - r] = roomObserver;
         }
         Debug.Log($"New rooms: {rooms}");
 
@@ -324,7 +324,7 @@ public class GameStateInterface : NetworkBehaviour
     public void EndBreakout()
     {   
         // Clean room lists
-        this.rooms.Clear();
+        this.rooms = new List<int>();
         this.rooms.Add(0);
 
         // Place all participants into general room
@@ -436,10 +436,7 @@ public class GameStateInterface : NetworkBehaviour
 
             int receiverRoom = (room % rooms.Max()) + 1;
 
-            tasks.Add(Task.Run(() =>
-            {
-                PropagateRoomSummary(room, receiverRoom);
-            }));
+            tasks.Add(PropagateRoomSummary(room, receiverRoom));
         }
 
 
@@ -450,7 +447,7 @@ public class GameStateInterface : NetworkBehaviour
     }
     
 
-    private async void PropagateRoomSummary(int room, int receiverRoom)
+    private async Task PropagateRoomSummary(int room, int receiverRoom)
     {
         string transcript = GetChatRoomHistory(room);
 

@@ -165,14 +165,22 @@ public class Player : NetworkBehaviour
         }
     }
 
+    // Commands run on the server, so the sender's role is checked there.
+    private bool IsModerator()
+    {
+        return GameStateInterface.instance.userLookup[connectionToClient.connectionId].userType == UserType.Moderator;
+    }
+
     [Command]
     private void CmdRooms()
     {
+        if (!IsModerator()) return;
         GameStateInterface.instance.ListRooms();
     }
     [Command]
     private void CmdBreakout(string s)
     {
+        if (!IsModerator()) return;
         try
         {
             var roomString = s.Split(' ')[1];
@@ -191,6 +199,7 @@ public class Player : NetworkBehaviour
     [Command]
     private void CmdEndBreakout()
     {
+        if (!IsModerator()) return;
         GameStateInterface.instance.EndBreakout();
         GameStateInterface.instance.ListRooms();
     }
@@ -198,6 +207,7 @@ public class Player : NetworkBehaviour
     [Command]
     private void CmdJoin(string s)
     {
+        if (!IsModerator()) return;
         try
         {
             var roomString = s.Split(' ')[1];
@@ -218,6 +228,7 @@ public class Player : NetworkBehaviour
     [Command]
     private void CmdChatAll(string s)
     {
+        if (!IsModerator()) return;
         try
         {
             var message = s.Remove(0, 9);
@@ -236,12 +247,14 @@ public class Player : NetworkBehaviour
     [Command]
     private void CmdSummarizeTest()
     {
+        if (!IsModerator()) return;
         GameStateInterface.instance.SummarizeTest();
     }
     
     [Command]
     private void CmdSummarize(string s)
     {
+        if (!IsModerator()) return;
         try
         {
             var roomString = s.Split(' ')[1];
@@ -258,30 +271,35 @@ public class Player : NetworkBehaviour
     [Command]
     private void CmdPropagate()
     {
+        if (!IsModerator()) return;
         GameStateInterface.instance.Propagate();
     }
     
     [Command]
     private void CmdNewRound()
     {
+        if (!IsModerator()) return;
         GameStateInterface.instance.IncrementRound();
     }
     
     [Command]
     private void CmdNewTopic()
     {
+        if (!IsModerator()) return;
         GameStateInterface.instance.IncrementTopic();
     }
     
     [Command]
     private void CmdNewSession()
     {
+        if (!IsModerator()) return;
         GameStateInterface.instance.ResetServer();
     }
 
     [Command]
     private void CmdClearChat()
     {
+        if (!IsModerator()) return;
         GameStateInterface.instance.ClearClientHistory();
     }
     

@@ -20,7 +20,7 @@ public class TitleController : MonoBehaviour
         submitButton.interactable = false;
         user = new User();
         user.AssignUniqueID();
-        TriggerMod();
+        moderatorCallout.alpha = 0.0f;
     }
 
     void Update()

@@ -34,13 +34,14 @@ public class LocalUserTests : SceneTest
     [Fact]
     public void ShiftMODTogglesModeratorAndCallout()
     {
-        Assert.Equal(UserType.Moderator, scene.title.user.userType);
-        Type("[LeftShift M O D]");
         Assert.Equal(UserType.Standard, scene.title.user.userType);
         Assert.DoesNotContain("Moderator mode", scene.Screen());
         Type("[LeftShift M O D]");
         Assert.Equal(UserType.Moderator, scene.title.user.userType);
         Assert.Contains("Moderator mode", scene.Screen());
+        Type("[LeftShift M O D]");
+        Assert.Equal(UserType.Standard, scene.title.user.userType);
+        Assert.DoesNotContain("Moderator mode", scene.Screen());
     }
 
     [Fact]
@@ -56,7 +57,7 @@ public class LocalUserTests : SceneTest
     [Fact]
     public void AStandardUsersSlashLineIsPlainChat()
     {
-        Type("[LeftShift M O D]", "ann", "/rooms");
+        Type("ann", "/rooms");
         Assert.Equal("/rooms", Game.chatLogHistory.Single().message);
         Assert.Contains("<b>ann:</b> /rooms", scene.Screen());
     }
@@ -64,7 +65,7 @@ public class LocalUserTests : SceneTest
     [Fact]
     public void MembersAndRoomNameFollowTheRoom()
     {
-        Type("mod", "@bob hi");
+        Type("[LeftShift M O D]", "mod", "@bob hi");
         Assert.Contains("MEMBERS (3)\nmod\nGlobal Observer\nbob", scene.Screen());
 
         Type("/join 1");
@@ -81,8 +82,9 @@ public class LocalUserTests : SceneTest
         {
             scene.manager.StopClient();
             scene.Frames(1);
-            Assert.Contains("You've been disconnected!\nTrying to reconnect in 5 seconds...", scene.Screen());
+            Assert.Contains("You've been disconnected!\nTrying to reconnect in 1 seconds...", scene.Screen());
             scene.Frames(40);
+            Assert.Contains("Trying to reconnect in 5 seconds...", scene.Screen());
         });
         Assert.Contains("Is server; NOT RECONNECTING", log);
         Assert.False(Object.FindObjectsOfType<Animator>().Single().GetBool("Connected"));

@@ -6,7 +6,7 @@ public class RoomTests : SceneTest
     [Fact]
     public void ParticipantsJoinWithTheRecentEntriesChatAndLeave()
     {
-        Type("mod", "welcome");
+        Type("[LeftShift M O D]", "mod", "welcome");
         string log = Logged(() => Type("@bob hi"));
         Assert.Contains("Adding 1 messages to this client's gamestateinterface", log);
         Assert.Equal("bob", Game.userLookup[1].username);
@@ -20,7 +20,7 @@ public class RoomTests : SceneTest
     [Fact]
     public void RoomsListIsSeenByModeratorsOnly()
     {
-        Type("mod", "/rooms");
+        Type("[LeftShift M O D]", "mod", "/rooms");
         Assert.True(Game.chatLogHistory.Single().modOnly);
         Assert.Contains("ROOMS LIST:\n -> Room 0 | 2 users | 0 messages | 0 recent messages", scene.Screen());
 
@@ -34,7 +34,7 @@ public class RoomTests : SceneTest
     [Fact]
     public void BreakoutSpreadsStandardUsersOverNewRoomsWithObservers()
     {
-        Type("mod", "@bob hi", "@cat hi", "@dan hi", "/breakout 2");
+        Type("[LeftShift M O D]", "mod", "@bob hi", "@cat hi", "@dan hi", "/breakout 2");
         Assert.Equal(new[] { 0, 1, 2 }, Game.rooms);
         Assert.Equal("Welcome to Chat Room 2", Entries(2).Single().message);
         Assert.Equal("Room Observer 1", Game.userLookup[-1001].username);
@@ -42,12 +42,17 @@ public class RoomTests : SceneTest
         Assert.Equal(0, Game.userLookup[0].room);
         var rooms = new[] { 1, 2, 3 }.Select(id => Game.userLookup[id].room);
         Assert.Equal(new[] { 1, 2 }, rooms.Distinct().OrderBy(r => r));
+
+        Type("/breakout 3");
+        Assert.Equal(new[] { 0, 1, 2, 3 }, Game.rooms);
+        Assert.Equal("Room Observer 3", Game.userLookup[-1003].username);
+        Assert.Equal(new[] { 1, 2, 3 }, rooms.OrderBy(r => r));
     }
 
     [Fact]
     public void BreakoutWithABadCountChangesNothing()
     {
-        Type("mod", "@bob hi");
+        Type("[LeftShift M O D]", "mod", "@bob hi");
         string log = Logged(() => Type("/breakout x"));
         Assert.Contains("Second argument not convertible to int: /breakout x", log);
         Assert.Equal(new[] { 0 }, Game.rooms);
@@ -57,7 +62,7 @@ public class RoomTests : SceneTest
     [Fact]
     public void EndBreakoutBringsEveryoneBackAndRemovesObservers()
     {
-        Type("mod", "@bob hi", "/breakout 2", "/join 2", "/endbreakout");
+        Type("[LeftShift M O D]", "mod", "@bob hi", "/breakout 2", "/join 2", "/endbreakout");
         Assert.Equal(new[] { 0 }, Game.rooms);
         Assert.All(Game.userLookup.Values, u => Assert.Equal(0, u.room));
         Assert.Equal(new[] { -1000, 0, 1 }, Game.userLookup.Keys.OrderBy(k => k));
@@ -67,7 +72,7 @@ public class RoomTests : SceneTest
     [Fact]
     public void JoinMovesTheModeratorToTheRoom()
     {
-        Type("mod", "@bob hi", "/breakout 1", "/join 1");
+        Type("[LeftShift M O D]", "mod", "@bob hi", "/breakout 1", "/join 1");
         Assert.Equal(1, Game.userLookup[0].room);
         Assert.Contains("Room 1\n<b>System:</b> Welcome to Chat Room 1\nMEMBERS (3)\nmod\nbob\nRoom Observer 1", scene.Screen());
     }
@@ -75,21 +80,21 @@ public class RoomTests : SceneTest
     [Fact]
     public void ChatAllPostsTheTextInEveryRoom()
     {
-        Type("mod", "/breakout 2", "/chatall hello rooms");
+        Type("[LeftShift M O D]", "mod", "/breakout 2", "/chatall hello rooms");
         Assert.All(new[] { 0, 1, 2 }, r => Assert.Equal("hello rooms", Entries(r).Last().message));
     }
 
     [Fact]
     public void NewRoundAndNewTopicNumberLaterEntries()
     {
-        Type("mod", "first", "/newround", "second", "/newtopic", "third");
+        Type("[LeftShift M O D]", "mod", "first", "/newround", "second", "/newtopic", "third");
         Assert.Equal(new[] { (0, 0), (1, 0), (1, 1) }, Game.chatLogHistory.Select(c => (c.round, c.topic)));
     }
 
     [Fact]
     public void ClearChatEmptiesTheViewAndKeepsTheServerLog()
     {
-        Type("mod", "one", "two", "/clearchat");
+        Type("[LeftShift M O D]", "mod", "one", "two", "/clearchat");
         Assert.Empty(Game.chatLog);
         Assert.Equal(2, Game.chatLogHistory.Count);
         Assert.DoesNotContain("<b>mod:</b>", scene.Screen());

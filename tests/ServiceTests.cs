@@ -13,7 +13,7 @@ public class ServiceTests : SceneTest
     [Fact]
     public void SummarizeAsksChatGPTAboutTheRoomAndPostsTheReply()
     {
-        Type("mod", "@bob cats are best", "/summarize 0");
+        Type("[LeftShift M O D]", "mod", "@bob cats are best", "/summarize 0");
         ChatEntry query = Game.chatLogHistory[1], reply = Game.chatLogHistory[2];
         Assert.True(query.modOnly);
         Assert.StartsWith(Asked, query.message);
@@ -32,7 +32,7 @@ public class ServiceTests : SceneTest
     [Fact]
     public void SummariesTakeOnlyPeoplesEntriesOfTheCurrentRoundAndTopic()
     {
-        Type("mod", "@bob old round", "/newround", "@bob old topic", "/newtopic", "what now?", "@bob new", "/summarize 0", "/summarize 0");
+        Type("[LeftShift M O D]", "mod", "@bob old round", "/newround", "@bob old topic", "/newtopic", "what now?", "@bob new", "/summarize 0", "/summarize 0");
         ChatEntry lastQuery = Game.chatLogHistory.Last(c => c.message.StartsWith(Asked));
         Assert.EndsWith(": \nmod (mod): what now?\nbob: new\n", lastQuery.message);
     }
@@ -40,11 +40,7 @@ public class ServiceTests : SceneTest
     [Fact]
     public void PropagateHasEachObserverTellTheNextRoom()
     {
-        Type("mod", "@bob hi", "@cat hi", "/breakout 2", "@bob tea is best", "@cat coffee is best", "/propagate");
-        for (int i = 0; i < 100 && Game.chatLogHistory.Count(c => c.user.username.StartsWith("Room Observer")) < 2; i++)
-        {
-            scene.Frames(1);
-        }
+        Type("[LeftShift M O D]", "mod", "@bob hi", "@cat hi", "/breakout 2", "@bob tea is best", "@cat coffee is best", "/propagate");
         int bobsRoom = Game.userLookup[1].room, catsRoom = Game.userLookup[2].room;
         Assert.Contains("bob: tea is best", Entries(catsRoom).Single(c => c.user.username == $"Room Observer {bobsRoom}").message);
         Assert.Contains("cat: coffee is best", Entries(bobsRoom).Single(c => c.user.username == $"Room Observer {catsRoom}").message);
@@ -54,8 +50,11 @@ public class ServiceTests : SceneTest
     [Fact]
     public void NewSessionUploadsTheLogAndStartsAfresh()
     {
-        Type("mod", "@bob hi", "/breakout 1", "hello", "/newround");
+        Type("[LeftShift M O D]", "mod", "@bob hi", "/breakout 1", "hello", "/newround");
         string oldSession = Game.sessionID;
+        GameObject.Find("Player [connId=1]").GetComponent<Player>().HandleModCommand("/newsession");
+        Assert.Equal(oldSession, Game.sessionID);
+        Assert.Equal(4, Game.chatLogHistory.Count);
         Type("/newsession");
         var saved = JsonConvert.DeserializeObject<List<ChatEntry>>(File.ReadAllText(Path.Combine(databaseFolder, "HyperChat", oldSession, "ChatLog.json")));
         Assert.Equal(new[] { "hi", "Welcome to Chat Room 1", "ROOMS LIST:", "hello" }, saved.Select(c => c.message.Split('\n')[0]));
@@ -70,7 +69,7 @@ public class ServiceTests : SceneTest
     [Fact]
     public void BackupUploadsNewEntriesOnceTheCheckInTimeHasPassed()
     {
-        Type("mod", "hello");
+        Type("[LeftShift M O D]", "mod", "hello");
         var database = UnityEngine.Object.FindObjectsOfType<DatabaseAccessor>().Single();
         string file = Path.Combine(databaseFolder, "HyperChat", Game.sessionID, "ChatLog.json");
         Assert.False(File.Exists(file));
@@ -103,7 +102,7 @@ public class ServiceTests : SceneTest
     [Fact]
     public void LoadTesterFloodsRandomRoomsFromTheLocalPlayer()
     {
-        Type("mod");
+        Type("[LeftShift M O D]", "mod");
         var tester = new GameObject("Load Tester").AddComponent<LoadTester>();
         tester.rooms = 2;
         scene.Frames(30);
