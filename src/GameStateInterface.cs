@@ -300,21 +300,21 @@ public class GameStateInterface : NetworkBehaviour
         Debug.Log($"Partitioning connections: {connections}");
 
         // Clone available rooms
-        List<int> availableRooms2 = new List<int>();
-        availableRooms2.AddRange(availableRooms);
+        List<int> remainingRooms = new List<int>();
+        remainingRooms.AddRange(availableRooms);
 
-        // Place each player in a random room. Reset availableRooms if it becomes empty.
+        // Place each player in a random room. Reset remainingRooms if it becomes empty.
         foreach (int c in connections)
         {   
-            int rindex = availableRooms2[UnityEngine.Random.Range(0, availableRooms2.Count)];
-            this.UpdateUserRoom(c, rindex);
+            int room = remainingRooms[UnityEngine.Random.Range(0, remainingRooms.Count)];
+            this.UpdateUserRoom(c, room);
             NetworkServer.connections[c].identity.GetComponent<Player>().RpcUpdateView();
-            availableRooms2.Remove(rindex);
+            remainingRooms.Remove(room);
 
             // Refill room availabilities list
-            if (availableRooms2.Count == 0)
+            if (remainingRooms.Count == 0)
             {
-                availableRooms2.AddRange(availableRooms);
+                remainingRooms.AddRange(availableRooms);
             }
         }
         Debug.Log("Finished Partitioning");
