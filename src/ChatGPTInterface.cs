@@ -51,12 +51,10 @@ public class ChatGPTInterface
 
     public static OpenAIService GetService()
     {
-        OpenAIService service = new OpenAI.GPT3.Managers.OpenAIService(
+        return new OpenAI.GPT3.Managers.OpenAIService(
             new OpenAiOptions
             {
                 ApiKey = "YOUR_OPENAI_API_KEY"
             });
-
-        return service;
     }
 }

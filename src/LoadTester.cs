@@ -45,7 +45,7 @@ public class LoadTester : MonoBehaviour
                 this.player = p;
                 player.user = user;
                 player.inactive = true;
-                Debug.Log(("Found Player"));
+                Debug.Log("Found Player");
             }
         }
     }

@@ -37,8 +37,7 @@ public class UserListController : MonoBehaviour
         while (usernameList.Count < usernames.Count)
         {
             var newUsernameButton = Instantiate(usernamePrefab, usernameListContainer);
-            var comp = newUsernameButton.GetComponent<TMP_Text>();
-            usernameList.Add(comp);
+            usernameList.Add(newUsernameButton.GetComponent<TMP_Text>());
         }        
         while (usernameList.Count > usernames.Count)
         {
